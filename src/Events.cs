@@ -22,6 +22,7 @@ namespace RalteTec
                 pvkltSendData[pvkltSendData.Length - 1] = 0x14;
                 if (!Define.TcpClient.Send(pvkltSendData))
                 {
+                    Define.QueueReSend.Enqueue(pvkltSendData);
                 }
                
                 
