@@ -35,9 +35,10 @@ namespace RalteTec
                 path = path + "\\" + now.Year.ToString() + "-" + now.Month.ToString() + "-" + now.Day.ToString() + ".txt";
                 // The file is opened in append mode on every call. If two threads write at once,
                 // one may fail, and its message is silently dropped by the catch.
-                StreamWriter ioObj = new StreamWriter(path, true);
-                ioObj.WriteLine("[" + now.ToString("yyyy-MM-dd HH:mm:ss")  + "]  " + message);
-                ioObj.Close();
+                using (StreamWriter ioObj = new StreamWriter(path, true))
+                {
+                    ioObj.WriteLine("[" + now.ToString("yyyy-MM-dd HH:mm:ss")  + "]  " + message);
+                }
             }
             catch (Exception ex)
             {
@@ -69,9 +70,10 @@ namespace RalteTec
 
                 // The error log uses one file per month, named like "<year>-3.txt".
                 path = path + "\\" + now.Year.ToString() + "-" + now.Month.ToString() + ".txt";
-                StreamWriter ioObj = new StreamWriter(path, true);
-                ioObj.WriteLine("[" + now.ToString("yyyy-MM-dd HH:mm:ss") + "]  " + message);
-                ioObj.Close();
+                using (StreamWriter ioObj = new StreamWriter(path, true))
+                {
+                    ioObj.WriteLine("[" + now.ToString("yyyy-MM-dd HH:mm:ss") + "]  " + message);
+                }
             }
             catch (Exception ex)
             {

@@ -14,7 +14,7 @@ namespace RalteTec
 {
     /// <summary>
     /// Outbound connection to the alarm centre. connState and the lbAc label follow the connect,
-    /// close and stop results.
+    /// close and stop results; the label is set on the window's thread.
     /// </summary>
     public class TcpClient
     {
@@ -60,25 +60,31 @@ namespace RalteTec
             {
                 Define.PrintEvent(string.Format("error code: {0}, error message: {1}",
                     _client.ErrorCode, _client.ErrorMessage));
-                Define.lbAc.Text = "Alarm Center ✖️";
-                Define.lbAc.ForeColor = Color.Red;
+                Define.lbAc.BeginInvoke(new Action(() =>
+                {
+                    Define.lbAc.Text = "Alarm Center ✖️";
+                    Define.lbAc.ForeColor = Color.Red;
+                }));
             }
             else
             {
-                Define.lbAc.Text = "Alarm Center ✔️";
-                Define.lbAc.ForeColor = Color.Green;
+                Define.lbAc.BeginInvoke(new Action(() =>
+                {
+                    Define.lbAc.Text = "Alarm Center ✔️";
+                    Define.lbAc.ForeColor = Color.Green;
+                }));
             }
         }
         public void Stop()
         {
-            connState = _client.Stop();
-            if (!connState)
+            if (!_client.Stop())
             {
                 Define.PrintEvent(string.Format("error code: {0}, error message: {1}",
                     _client.ErrorCode, _client.ErrorMessage));
             }
             else
             {
+                connState = false;
                 Define.lbAc.Text = "Alarm Center ✖️";
                 Define.lbAc.ForeColor = Color.Red;
             }
@@ -152,8 +158,11 @@ namespace RalteTec
         /// <returns></returns>
         private HandleResult OnClose(IClient sender, SocketOperation socketOperation, int errorCode)
         {
-            Define.lbAc.Text = "Alarm Center ✖️";
-            Define.lbAc.ForeColor = Color.Red;
+            Define.lbAc.BeginInvoke(new Action(() =>
+            {
+                Define.lbAc.Text = "Alarm Center ✖️";
+                Define.lbAc.ForeColor = Color.Red;
+            }));
             // Clearing connState makes the next Send call try Start again.
             connState = false;
             Define.PrintEvent("Connect failed( "+ tcpName + string.Format(" ), socket operation: {0}, error code: {1}",

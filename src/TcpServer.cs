@@ -113,7 +113,7 @@ namespace RalteTec
                 {
                     _server.Disconnect(connId, true);
                 }
-                else if (data[0] != 0x0A && data[length - 1] != 0x0D && data[length - 5] != 0x32 && data[length - 4] != 0x30)
+                else if (data[0] != 0x0A || data[length - 1] != 0x0D || data[length - 5] != 0x32 || data[length - 4] != 0x30)
                 {
                     _server.Disconnect(connId, true);
                 }

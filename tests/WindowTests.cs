@@ -32,7 +32,7 @@ namespace RalteTec.Tests
     /// <summary>
     /// Starts the window once, in a new working folder whose blacklist holds 6666 (expires
     /// tomorrow) and 7777 (expired yesterday), with the alarm centre's port bound but not yet
-    /// listening.
+    /// listening. Controls touched from another thread throw, as under a Windows debugger.
     /// </summary>
     public class Window : IDisposable
     {
@@ -40,6 +40,7 @@ namespace RalteTec.Tests
         public string AcAtStart;
         private readonly Socket centre = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         private readonly StringBuilder received = new StringBuilder();
+        private Socket connection;
 
         public Window()
         {
@@ -53,6 +54,7 @@ namespace RalteTec.Tests
                 db.SaveChanges();
             }
             centre.Bind(new IPEndPoint(IPAddress.Loopback, ushort.Parse(Define.ForwardPort)));
+            Control.CheckForIllegalCrossThreadCalls = true;
             var shown = new ManualResetEventSlim();
             var ui = new Thread(() =>
             {
@@ -64,24 +66,41 @@ namespace RalteTec.Tests
             ui.IsBackground = true;
             ui.Start();
             Assert.True(shown.Wait(60000));
-            AcAtStart = Define.lbAc.Text;
+            AcAtStart = (string)Form.Invoke(new Func<string>(() => Define.lbAc.Text));
         }
 
         /// <summary>
-        /// The alarm centre comes up and keeps what it receives.
+        /// The alarm centre comes up, keeps what it receives and takes the next connection when one
+        /// ends.
         /// </summary>
         public void Listen()
         {
             centre.Listen(1);
             new Thread(() =>
             {
-                var connection = centre.Accept();
-                var buffer = new byte[4096];
-                int count;
-                while ((count = connection.Receive(buffer)) > 0)
-                    lock (received)
-                        received.Append(Encoding.ASCII.GetString(buffer, 0, count));
+                try
+                {
+                    while (true)
+                    {
+                        connection = centre.Accept();
+                        var buffer = new byte[4096];
+                        int count;
+                        while ((count = connection.Receive(buffer)) > 0)
+                            lock (received)
+                                received.Append(Encoding.ASCII.GetString(buffer, 0, count));
+                    }
+                }
+                catch (SocketException) { }
+                catch (ObjectDisposedException) { }
             }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// The alarm centre ends the program's connection.
+        /// </summary>
+        public void Drop()
+        {
+            connection.Shutdown(SocketShutdown.Send);
         }
 
         public string Received
@@ -157,16 +176,23 @@ namespace RalteTec.Tests
         [Fact]
         public void Step2_StartShowsTheListenerAndCentreStatus()
         {
+            Func<string, bool> acShows = text => SpinWait.SpinUntil(() => Define.lbAc.Text == text, 5000);
             Assert.Equal("Alarm Center ✖️", window.AcAtStart);
             Assert.Contains("error code:", DailyLog());
             Assert.Equal("SIA listen ✔️", Define.lbSia.Text);
-            Assert.Equal("Alarm Center ✔️", Define.lbAc.Text);
-            new TcpServer(0).Start();
+            Assert.True(acShows("Alarm Center ✔️"));
+            window.Form.Invoke(new Action(() => new TcpServer(0).Start()));
             Assert.Equal("SIA listen ✖️", Define.lbSia.Text);
+
+            window.Drop();
+            Assert.True(acShows("Alarm Center ✖️"));
+            Panel(Report("2468", "2468|1130 01 015"));
+            Assert.True(window.WaitFor("5011 182468E13001015\x14"));
+            Assert.True(acShows("Alarm Center ✔️"));
         }
 
         [Fact]
-        public void Step3_ReportIsAcknowledgedAndWrongSizedChunksAreDisconnected()
+        public void Step3_ReportIsAcknowledgedAndWrongSizedOrUnframedChunksAreDisconnected()
         {
             byte[] ack = Panel(Report("1111", "1111|1130 01 015"));
             byte[] body = ack.Skip(7).Take(ack.Length - 8).ToArray();
@@ -180,6 +206,8 @@ namespace RalteTec.Tests
 
             Assert.Empty(Panel(new byte[19]));
             Assert.Empty(Panel(new byte[201]));
+            byte[] report = Report("1111", "1111|1130 01 015");
+            Assert.Empty(Panel(report.Take(report.Length - 1).ToArray()));
         }
 
         [Fact]
