@@ -14,15 +14,15 @@ namespace RalteTec
         {
             try
             {
-                byte[] pvkltSendData = ProtocolConver(data);
-                if (pvkltSendData == null)
+                byte[] sendData = ProtocolConver(data);
+                if (sendData == null)
                     return;
                 // Sets the last byte to 0x14 as the line terminator. ProtocolConver already writes
                 // it, so this repeats the same value.
-                pvkltSendData[pvkltSendData.Length - 1] = 0x14;
-                if (!Define.TcpClient.Send(pvkltSendData))
+                sendData[sendData.Length - 1] = 0x14;
+                if (!Define.TcpClient.Send(sendData))
                 {
-                    Define.QueueReSend.Enqueue(pvkltSendData);
+                    Define.QueueReSend.Enqueue(sendData);
                 }
                
                 
@@ -46,10 +46,10 @@ namespace RalteTec
                     try
                     {
                         // Once dequeued, an item whose Send throws is not put back and is lost.
-                        byte[] pvkltSendData = Define.QueueReSend.Dequeue();
+                        byte[] sendData = Define.QueueReSend.Dequeue();
                         if (!Define.TcpClient.connState)
                             Define.TcpClient.Start();
-                        Define.TcpClient.Send(pvkltSendData);
+                        Define.TcpClient.Send(sendData);
                     }
                     catch (Exception ex)
                     {
@@ -129,10 +129,10 @@ namespace RalteTec
             string Zone = infoArray1[2];
             if(string.IsNullOrEmpty(InfoHex))
                 return null;
-            string pvkltFormData = "5" + Define.ReceiveNum + Define.LineNum + " 18" + InfoHex + eventCode + Partition + Zone + "¶";
+            string receiverLine = "5" + Define.ReceiveNum + Define.LineNum + " 18" + InfoHex + eventCode + Partition + Zone + "¶";
 
-            Define.PrintEvent(pvkltFormData);
-            datac = Encoding.ASCII.GetBytes(pvkltFormData);
+            Define.PrintEvent(receiverLine);
+            datac = Encoding.ASCII.GetBytes(receiverLine);
             datac[datac.Length - 1] = 0x14;
             return datac;
         }

@@ -95,10 +95,10 @@ namespace RalteTec
         private HandleResult OnReceive(IServer sender, IntPtr connId, byte[] data)
         {
             string ip; ushort port;
-            sender.GetRemoteAddress(connId, out ip, out port); replaceHandler(connId, data);
+            sender.GetRemoteAddress(connId, out ip, out port); receiveHandler(connId, data);
             return HandleResult.Ok;
         }
-        private void replaceHandler(IntPtr connId, byte[] data)
+        private void receiveHandler(IntPtr connId, byte[] data)
         {
             
             // Work leaves the socket callback thread. Frames from the same connection may be
