@@ -40,9 +40,8 @@ namespace RalteTec
                     ioObj.WriteLine("[" + now.ToString("yyyy-MM-dd HH:mm:ss")  + "]  " + message);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string exx = ex.Message.ToString();
             }
         }
 
@@ -75,9 +74,8 @@ namespace RalteTec
                     ioObj.WriteLine("[" + now.ToString("yyyy-MM-dd HH:mm:ss") + "]  " + message);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string exx = ex.Message.ToString();
             }
         }
     }

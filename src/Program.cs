@@ -20,7 +20,7 @@ namespace RalteTec
             {
                 // Counts processes with this name. The current process counts itself, so only a
                 // count above 1 means another copy is running.
-                if (proceses[i].ProcessName.ToString().ToLower() == "zennevo sia converter")
+                if (proceses[i].ProcessName.ToLower() == "zennevo sia converter")
                 {
                     instance++;
                 }

@@ -150,7 +150,6 @@ namespace RalteTec
             // CR.
             pk.Add(0x0a); pk.Add(crc[1]); pk.Add(crc[0]); pk.Add(0x30); pk.Add(0x30); pk.Add(length[0]); pk.Add(length[1]);
             pk.AddRange(data); pk.Add(0x0d);
-            string s = Define.PrintBytes(pk.ToArray());
             return pk.ToArray();
         }
         private HandleResult OnClose(IServer sender, IntPtr connId, SocketOperation socketOperation, int errorCode)
